@@ -26,6 +26,9 @@ namespace VSAutoVer
 		private string IncrementVer( string line )
 		{
 			int lastComma = line.LastIndexOf(",");
+			// Spaces after the last comma stay in place, so that only the number changes.
+			while( char.IsWhiteSpace(line[lastComma+1]) )
+				lastComma++;
 			int lastQuote = line.LastIndexOf("\"");
 			int end = line.Length;
 			if( lastQuote != -1 )
