@@ -7,7 +7,6 @@ namespace VSAutoVer
 	public partial class Connect
 	{
 		/// <summary>Implements the OnConnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being loaded.</summary>
-		/// <seealso class='IDTExtensibility2' />
 		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
 		{
 			applicationObject = (_DTE)application;
@@ -21,7 +20,6 @@ namespace VSAutoVer
 		}
 
 		/// <summary>Implements the OnDisconnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being unloaded.</summary>
-		/// <seealso class='IDTExtensibility2' />
 		public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
 		{
 			commandEventsBuild.BeforeExecute -= OnBeforeExecute;

@@ -65,7 +65,7 @@ namespace VSAutoVer.Stubs
 
 		public bool IsItemCheckedOut(string item)
 		{
-			return Scc.ContainsKey(item) && Scc[item];
+			return Scc[item];
 		}
 
 		public HostCommand Item(string name, int id)
