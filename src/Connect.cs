@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using EnvDTE;
 using Extensibility;
 using System.IO;
+using System.Text;
 using Microsoft.VisualStudio.VCProjectEngine;
 
 namespace VSAutoVer
@@ -84,7 +85,7 @@ namespace VSAutoVer
 
 				try
 				{
-					StreamReader sr = new StreamReader(file.FullPath);
+					StreamReader sr = new StreamReader(file.FullPath, Encoding.GetEncoding("latin1"));
 					// Files longer than this many lines throw when the array fills; the catch
 					// below then skips the file without writing it.
 					string[] lines = new string[100000];
@@ -106,10 +107,11 @@ namespace VSAutoVer
 						lines[count] = line;
 						count++;
 					}
+					Encoding encoding = sr.CurrentEncoding;
 					sr.Close();
 					// The writer opens only after the reader is closed, because both use the same
 					// path.
-					StreamWriter sw = new StreamWriter(file.FullPath);
+					StreamWriter sw = new StreamWriter(file.FullPath, false, encoding);
 					for(int j=0; j < count; j++ )
 						sw.WriteLine(lines[j]);
 					sw.Close();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using EnvDTE;
 using Extensibility;
 using VSAutoVer.Stubs;
@@ -7,7 +8,7 @@ using Xunit;
 
 namespace VSAutoVer.Tests
 {
-	// Each test loads the real Connect into the stand-in, with a C++ project of app.rc and main.cpp in the test's folder.
+	// Each test loads the real Connect into the stand-in, with a C++ project of app.rc and main.cpp.
 	public class ConnectTests
 	{
 		private const string Rc = "FILEVERSION 1,0,0,7\nPRODUCTVERSION 1,0,0,7\n VALUE \"FileVersion\", \"1, 0, 0, 7\"\n VALUE \"ProductVersion\", \"1, 0, 0, 7\"\n VALUE \"Comments\", \"1, 2\"\n";
@@ -34,8 +35,9 @@ namespace VSAutoVer.Tests
 		public void BuildAndRebuildRaiseEachVersion()
 		{
 			Build(Rc.Replace("7", "8"));
+			File.AppendAllText(rc, "©\n", Encoding.GetEncoding(1252));
 			dte.ExecuteCommand("Build.RebuildSolution");
-			Assert.Equal(Rc.Replace("7", "9"), File.ReadAllText(rc));
+			Assert.Equal(Rc.Replace("7", "9") + "©\n", File.ReadAllText(rc, Encoding.GetEncoding(1252)));
 			Assert.Equal(Rc, File.ReadAllText(cpp));
 		}
 
