@@ -83,9 +83,10 @@ namespace VSAutoVer
 				if( sc.IsItemUnderSCC(file.ItemName) && ! sc.IsItemCheckedOut(file.ItemName) )
 					continue;
 
+				StreamReader sr = null;
 				try
 				{
-					StreamReader sr = new StreamReader(file.FullPath, Encoding.GetEncoding("latin1"));
+					sr = new StreamReader(file.FullPath, Encoding.GetEncoding("latin1"));
 					// Files longer than this many lines throw when the array fills; the catch
 					// below then skips the file without writing it.
 					string[] lines = new string[100000];
@@ -118,6 +119,7 @@ namespace VSAutoVer
 				}
 				catch( Exception )
 				{
+					sr?.Close();
 				}
 			}
 		}
