@@ -55,8 +55,7 @@ namespace VSAutoVer
 		{
 			foreach( Document document in applicationObject.Documents )
 			{
-				string docName = document.FullName;
-				docName = docName.ToUpper();
+				string docName = document.FullName.ToUpper();
 				if( docName.EndsWith(".RC") )
 				{
 					if( ! document.Saved )
@@ -74,8 +73,7 @@ namespace VSAutoVer
 			for(int i=1; i <= items.Count; i++ )
 			{			
 				VCFile file = items.Item(i) as VCFile;
-				string fileName = file.Name;
-				fileName = fileName.ToUpper();			
+				string fileName = file.Name.ToUpper();
 				if( ! fileName.EndsWith(".RC") )
 					continue;
 				// A file under source control is changed only when it is checked out, since it is
